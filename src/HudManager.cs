@@ -52,8 +52,8 @@ namespace ValheimStreamHUD
         public void AddAlert(StreamAlert a)
         {
             // At most 20 alerts wait. Further ones are dropped, and queued ones are never
-            // replaced.
-            if (alertQueue.Count < 20) alertQueue.Enqueue(a);
+            // replaced. With AlertsEnabled off, none enter.
+            if (cfg.AlertsEnabled.Value && alertQueue.Count < 20) alertQueue.Enqueue(a);
         }
 
         /// <summary>Alertas de mentira, um por tipo, pra prévia da estilização.</summary>

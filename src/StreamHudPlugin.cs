@@ -1,0 +1,61 @@
+using BepInEx;
+using UnityEngine;
+
+namespace ValheimStreamHUD
+{
+    /// <summary>O plugin que o BepInEx carrega: liga a configuração, o HUD e as teclas.</summary>
+    [BepInPlugin("valheim.streamhud", "StreamHUD", "1.0.0")]
+    public class StreamHudPlugin : BaseUnityPlugin
+    {
+        HudConfig cfg;
+        HudManager hud;
+        float testHoldStart = -1f;
+        bool testFired, comboDown;
+
+        void Awake()
+        {
+            cfg = new HudConfig(Config);
+            var go = new GameObject("StreamHUD");
+            DontDestroyOnLoad(go);
+            hud = go.AddComponent<HudManager>();
+            hud.Init(cfg, Logger);
+        }
+
+        void Update()
+        {
+            // A escolha do F7 fica salva no arquivo.
+            if (cfg.KeyToggleStatus.Value.IsDown()) cfg.ShowStatusBox.Value = !cfg.ShowStatusBox.Value;
+            if (cfg.KeyToggleChat.Value.IsDown()) hud.ToggleChat();
+            if (cfg.KeyTest.Value.IsDown()) hud.RunTest();
+            if (cfg.KeyReload.Value.IsDown())
+            {
+                Config.Reload();
+                hud.Rebuild();
+            }
+            if (VRBridge.IsVRActive()) UpdateVRButtons();
+        }
+
+        /// <summary>No VR: segurar VRTestButton dispara o teste uma vez; os dois analógicos juntos mostram/ocultam o status.</summary>
+        void UpdateVRButtons()
+        {
+            if (!VRBridge.IsPressed(cfg.VRTestButton.Value))
+            {
+                testHoldStart = -1f;
+                testFired = false;
+            }
+            else if (testHoldStart < 0f)
+            {
+                testHoldStart = Time.unscaledTime;
+            }
+            else if (!testFired && Time.unscaledTime - testHoldStart >= cfg.VRTestHold.Value)
+            {
+                testFired = true;
+                hud.RunTest();
+            }
+
+            bool both = VRBridge.IsPressed("LeftStickClick") && VRBridge.IsPressed("RightStickClick");
+            if (both && !comboDown && cfg.VRStatusCombo.Value) cfg.ShowStatusBox.Value = !cfg.ShowStatusBox.Value;
+            comboDown = both;
+        }
+    }
+}
