@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
+using UnityEngine;
+
+namespace Example
+{
+    /// <summary>
+    /// Roda o plugin como o jogo rodaria, ~30 frames por segundo, até a entrada acabar. Uma linha
+    /// com o nome de uma tecla (F7, F8, F9, F10) aperta essa tecla por uma frame.
+    /// </summary>
+    public static class Program
+    {
+        public static void Main(string[] args)
+        {
+            var input = new ConcurrentQueue<string>();
+            bool ended = false;
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) input.Enqueue(line.Trim());
+                ended = true;
+            }) { IsBackground = true }.Start();
+
+            var plugin = Host.Start();
+            var watcher = new PanelWatcher();
+            var clock = Stopwatch.StartNew();
+            double last = 0;
+            int quietFrames = 0;
+            // Depois do fim da entrada, espera os alertas da fila passarem (1 s sem alerta na tela).
+            while (!(ended && input.IsEmpty && quietFrames >= 30))
+            {
+                while (input.TryDequeue(out var line)) Command(line);
+                Thread.Sleep(33);
+                double now = clock.Elapsed.TotalSeconds;
+                Engine.Step((float)(now - last));
+                last = now;
+                watcher.Print();
+                quietFrames = Host.Panel("Alert").alpha > 0f ? 0 : quietFrames + 1;
+            }
+            UnityEngine.Object.Destroy(plugin.gameObject);
+        }
+
+        static void Command(string line)
+        {
+            if (Enum.TryParse(line, true, out KeyCode key) && key != KeyCode.None) Input.Press(key);
+            else if (line.Length > 0) Console.WriteLine("Comandos: F7, F8, F9, F10.");
+        }
+    }
+}
