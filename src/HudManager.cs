@@ -488,7 +488,8 @@ namespace ValheimStreamHUD
         bool HasPreferredFont()
         {
             var hint = (cfg.FontHint.Value ?? "").ToLowerInvariant();
-            return Resources.FindObjectsOfTypeAll<TMP_FontAsset>().Any(
+            // As in FindFont, an empty FontHint never counts as a preferred font.
+            return hint.Length > 0 && Resources.FindObjectsOfTypeAll<TMP_FontAsset>().Any(
                 f => f != null && f.name.ToLowerInvariant().Contains(hint));
         }
 

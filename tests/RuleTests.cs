@@ -106,6 +106,16 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEmptyFontHintDoesNotRebuildTheHudEveryCheck()
+        {
+            WriteConfig("[Estilo]\nFontHint = \n");
+            Host.Start();
+            var chat = Host.Panel("Chat");
+            Run(5f);
+            Assert.Same(chat, Host.Panel("Chat"));
+        }
+
+        [Fact]
         public void ViewerTextCannotInjectRichText()
         {
             Host.Start();
