@@ -9,6 +9,7 @@ namespace ValheimStreamHUD
     {
         HudConfig cfg;
         HudManager hud;
+        TwitchChat twitch;
         float testHoldStart = -1f;
         bool testFired, comboDown;
 
@@ -19,6 +20,23 @@ namespace ValheimStreamHUD
             DontDestroyOnLoad(go);
             hud = go.AddComponent<HudManager>();
             hud.Init(cfg, Logger);
+            StartClients();
+        }
+
+        /// <summary>(Re)inicia o cliente cujo canal mudou no arquivo.</summary>
+        void StartClients()
+        {
+            if (twitch == null || twitch.Channel != cfg.TwitchChannel.Value)
+            {
+                twitch?.Stop();
+                twitch = new TwitchChat(cfg.TwitchChannel.Value);
+                twitch.Start();
+            }
+        }
+
+        void OnDestroy()
+        {
+            twitch?.Stop();
         }
 
         void Update()
@@ -31,8 +49,13 @@ namespace ValheimStreamHUD
             {
                 Config.Reload();
                 hud.Rebuild();
+                StartClients();
             }
             if (VRBridge.IsVRActive()) UpdateVRButtons();
+
+            // O que chegou pela rede entra no HUD aqui, na thread principal.
+            while (twitch.TryTake(out var message)) hud.AddChat(message);
+            hud.SetStatus(twitch.State, twitch.Ok, twitch.Count, "", false, 0);
         }
 
         /// <summary>No VR: segurar VRTestButton dispara o teste uma vez; os dois analógicos juntos mostram/ocultam o status.</summary>
