@@ -21,6 +21,15 @@ namespace Example
             return new GameObject("BepInEx_Manager").AddComponent<StreamHudPlugin>();
         }
 
+        /// <summary>Sobe o stand-in do chat da Twitch no loopback e aponta o cliente para ele.</summary>
+        public static TwitchChatServer StartTwitchServer()
+        {
+            var server = new TwitchChatServer();
+            TwitchChat.Host = "127.0.0.1";
+            TwitchChat.Port = server.Port;
+            return server;
+        }
+
         /// <summary>O painel vivo com esse nome (Chat, Alert ou Status).</summary>
         public static CanvasGroup Panel(string name)
         {

@@ -8,7 +8,8 @@ namespace Example
 {
     /// <summary>
     /// Roda o plugin como o jogo rodaria, ~30 frames por segundo, até a entrada acabar. Uma linha
-    /// com o nome de uma tecla (F7, F8, F9, F10) aperta essa tecla por uma frame.
+    /// com o nome de uma tecla (F7, F8, F9, F10) aperta essa tecla por uma frame; "chat" faz um
+    /// espectador falar no stand-in da Twitch.
     /// </summary>
     public static class Program
     {
@@ -23,6 +24,8 @@ namespace Example
                 ended = true;
             }) { IsBackground = true }.Start();
 
+            var twitch = Host.StartTwitchServer();
+            Console.WriteLine("Stand-in do chat da Twitch ouvindo em 127.0.0.1:" + twitch.Port);
             var plugin = Host.Start();
             var watcher = new PanelWatcher();
             var clock = Stopwatch.StartNew();
@@ -31,7 +34,7 @@ namespace Example
             // Depois do fim da entrada, espera os alertas da fila passarem (1 s sem alerta na tela).
             while (!(ended && input.IsEmpty && quietFrames >= 30))
             {
-                while (input.TryDequeue(out var line)) Command(line);
+                while (input.TryDequeue(out var line)) Command(line, twitch);
                 Thread.Sleep(33);
                 double now = clock.Elapsed.TotalSeconds;
                 Engine.Step((float)(now - last));
@@ -42,10 +45,23 @@ namespace Example
             UnityEngine.Object.Destroy(plugin.gameObject);
         }
 
-        static void Command(string line)
+        static void Command(string line, TwitchChatServer twitch)
         {
-            if (Enum.TryParse(line, true, out KeyCode key) && key != KeyCode.None) Input.Press(key);
-            else if (line.Length > 0) Console.WriteLine("Comandos: F7, F8, F9, F10.");
+            var parts = line.Split(' ', 4);
+            if (Enum.TryParse(line, true, out KeyCode key) && key != KeyCode.None)
+            {
+                Input.Press(key);
+            }
+            else if (parts[0] == "chat" && parts.Length == 4 && parts[1].StartsWith("#"))
+            {
+                // chat #canal espectador[:#RRGGBB] texto
+                var viewer = parts[2].Split(':', 2);
+                twitch.Say(parts[1], viewer[0], viewer.Length > 1 ? viewer[1] : "", parts[3]);
+            }
+            else if (line.Length > 0)
+            {
+                Console.WriteLine("Comandos: F7, F8, F9, F10, chat #canal espectador[:#RRGGBB] texto.");
+            }
         }
     }
 }
