@@ -26,7 +26,7 @@ namespace Tests
             if (Directory.Exists("BepInEx")) Directory.Delete("BepInEx", true);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Engine.Reset();
         }

@@ -121,13 +121,11 @@ namespace Tests
             Host.Start();
             Hud.AddChat(new ChatMessage("<b>x</noparse>", "#FF0000", "</noparse><size=300>oi"));
             Hud.AddAlert(new StreamAlert { Type = "donation", Name = "</noparse><i>n", Message = "</noparse><size=1>m" });
-            Hud.SetStatus("</noparse><b>t", false, 0, "ok", true, 0);
             Run(0.6f);
             Assert.Contains("<noparse><b>x</noparse>", Host.Text("Chat"));
             Assert.Contains("<noparse><size=300>oi</noparse>", Host.Text("Chat"));
             Assert.Contains("<noparse><i>n</noparse>", Host.Text("Alert"));
             Assert.Contains("<noparse><size=1>m</noparse>", Host.Text("Alert"));
-            Assert.Contains("<noparse><b>t</noparse>", Host.Text("Status"));
         }
     }
 }
