@@ -10,6 +10,7 @@ namespace ValheimStreamHUD
         HudConfig cfg;
         HudManager hud;
         TwitchChat twitch;
+        StreamlabsClient streamlabs;
         float testHoldStart = -1f;
         bool testFired, comboDown;
 
@@ -23,7 +24,7 @@ namespace ValheimStreamHUD
             StartClients();
         }
 
-        /// <summary>(Re)inicia o cliente cujo canal mudou no arquivo.</summary>
+        /// <summary>(Re)inicia o cliente cujo canal ou token mudou no arquivo.</summary>
         void StartClients()
         {
             if (twitch == null || twitch.Channel != cfg.TwitchChannel.Value)
@@ -32,11 +33,18 @@ namespace ValheimStreamHUD
                 twitch = new TwitchChat(cfg.TwitchChannel.Value);
                 twitch.Start();
             }
+            if (streamlabs == null || streamlabs.Token != cfg.StreamlabsSocketToken.Value)
+            {
+                streamlabs?.Stop();
+                streamlabs = new StreamlabsClient(cfg.StreamlabsSocketToken.Value);
+                streamlabs.Start();
+            }
         }
 
         void OnDestroy()
         {
             twitch?.Stop();
+            streamlabs?.Stop();
         }
 
         void Update()
@@ -55,7 +63,8 @@ namespace ValheimStreamHUD
 
             // O que chegou pela rede entra no HUD aqui, na thread principal.
             while (twitch.TryTake(out var message)) hud.AddChat(message);
-            hud.SetStatus(twitch.State, twitch.Ok, twitch.Count, "", false, 0);
+            while (streamlabs.TryTake(out var alert)) hud.AddAlert(alert);
+            hud.SetStatus(twitch.State, twitch.Ok, twitch.Count, streamlabs.State, streamlabs.Ok, streamlabs.Count);
         }
 
         /// <summary>No VR: segurar VRTestButton dispara o teste uma vez; os dois analógicos juntos mostram/ocultam o status.</summary>
