@@ -30,6 +30,14 @@ namespace Example
             return server;
         }
 
+        /// <summary>Sobe o stand-in do Streamlabs com esse token e aponta o cliente para ele.</summary>
+        public static StreamlabsServer StartStreamlabsServer(string token)
+        {
+            var server = new StreamlabsServer(token);
+            StreamlabsClient.Url = "ws://127.0.0.1:" + server.Port;
+            return server;
+        }
+
         /// <summary>O painel vivo com esse nome (Chat, Alert ou Status).</summary>
         public static CanvasGroup Panel(string name)
         {

@@ -9,7 +9,8 @@ namespace Example
     /// <summary>
     /// Roda o plugin como o jogo rodaria, ~30 frames por segundo, até a entrada acabar. Uma linha
     /// com o nome de uma tecla (F7, F8, F9, F10) aperta essa tecla por uma frame; "chat" faz um
-    /// espectador falar no stand-in da Twitch.
+    /// espectador falar no stand-in da Twitch e "alert" emite um evento no do Streamlabs, que aceita
+    /// o token passado como argumento.
     /// </summary>
     public static class Program
     {
@@ -26,6 +27,8 @@ namespace Example
 
             var twitch = Host.StartTwitchServer();
             Console.WriteLine("Stand-in do chat da Twitch ouvindo em 127.0.0.1:" + twitch.Port);
+            var streamlabs = Host.StartStreamlabsServer(args.Length > 0 ? args[0] : "");
+            Console.WriteLine("Stand-in do Streamlabs ouvindo em ws://127.0.0.1:" + streamlabs.Port);
             var plugin = Host.Start();
             var watcher = new PanelWatcher();
             var clock = Stopwatch.StartNew();
@@ -34,7 +37,7 @@ namespace Example
             // Depois do fim da entrada, espera os alertas da fila passarem (1 s sem alerta na tela).
             while (!(ended && input.IsEmpty && quietFrames >= 30))
             {
-                while (input.TryDequeue(out var line)) Command(line, twitch);
+                while (input.TryDequeue(out var line)) Command(line, twitch, streamlabs);
                 Thread.Sleep(33);
                 double now = clock.Elapsed.TotalSeconds;
                 Engine.Step((float)(now - last));
@@ -45,7 +48,7 @@ namespace Example
             UnityEngine.Object.Destroy(plugin.gameObject);
         }
 
-        static void Command(string line, TwitchChatServer twitch)
+        static void Command(string line, TwitchChatServer twitch, StreamlabsServer streamlabs)
         {
             var parts = line.Split(' ', 4);
             if (Enum.TryParse(line, true, out KeyCode key) && key != KeyCode.None)
@@ -58,9 +61,13 @@ namespace Example
                 var viewer = parts[2].Split(':', 2);
                 twitch.Say(parts[1], viewer[0], viewer.Length > 1 ? viewer[1] : "", parts[3]);
             }
+            else if (parts[0] == "alert" && parts.Length > 1)
+            {
+                streamlabs.Emit(line.Substring(6));
+            }
             else if (line.Length > 0)
             {
-                Console.WriteLine("Comandos: F7, F8, F9, F10, chat #canal espectador[:#RRGGBB] texto.");
+                Console.WriteLine("Comandos: F7, F8, F9, F10, chat #canal espectador[:#RRGGBB] texto, alert <json do evento>.");
             }
         }
     }
