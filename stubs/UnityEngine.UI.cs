@@ -19,7 +19,7 @@ namespace UnityEngine.UI
 
     public sealed class CanvasScaler : Component
     {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize }
+        public enum ScaleMode { ScaleWithScreenSize }
 
         public ScaleMode uiScaleMode;
         public Vector2 referenceResolution;

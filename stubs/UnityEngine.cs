@@ -171,7 +171,7 @@ namespace UnityEngine
 
     public enum TextureFormat { RGBA32 }
 
-    public enum TextureWrapMode { Repeat, Clamp }
+    public enum TextureWrapMode { Clamp }
 
     public sealed class Texture2D : Object
     {
