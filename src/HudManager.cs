@@ -82,7 +82,7 @@ namespace ValheimStreamHUD
         }
 
         /// <summary>Nome e cor dos cabeçalhos dos alertas.</summary>
-        static (string, Color) StyleFor(string type)
+        static (string Label, Color Color) StyleFor(string type)
         {
             // Unknown or null types fall back to the generic label with the gold color.
             switch (type)
@@ -242,7 +242,7 @@ namespace ValheimStreamHUD
                 alertStart = Time.unscaledTime;
                 alertPanel.Text.text = BuildAlertText(currentAlert);
                 // A barra lateral fica na cor do tipo do alerta.
-                alertPanel.AccentBar.color = StyleFor(currentAlert.Type).Item2;
+                alertPanel.AccentBar.color = StyleFor(currentAlert.Type).Color;
             }
             if (currentAlert == null)
             {
@@ -440,9 +440,9 @@ namespace ValheimStreamHUD
             if (cfg.AlertShowLabel.Value)
             {
                 var style = StyleFor(a.Type);
-                var labelColor = "#" + ColorUtility.ToHtmlStringRGB(style.Item2);
+                var labelColor = "#" + ColorUtility.ToHtmlStringRGB(style.Color);
                 // The type label goes above the body, at 58% size.
-                body = "<size=58%><color=" + labelColor + "><b>" + style.Item1 + "</b></color></size>\n" + body;
+                body = "<size=58%><color=" + labelColor + "><b>" + style.Label + "</b></color></size>\n" + body;
             }
             if (!string.IsNullOrWhiteSpace(a.Message))
                 body += "\n<size=65%><i>" + NoParse(Trim(a.Message, 120)) + "</i></size>";
