@@ -89,13 +89,13 @@ namespace ValheimStreamHUD
             if (solid) AddLine(content, false, accent, 1f);
 
             // Texto
-            var textGo = NewChild("Text", content);
-            textGo.anchorMin = Vector2.zero;
-            textGo.anchorMax = Vector2.one;
+            var textRect = NewChild("Text", content);
+            textRect.anchorMin = Vector2.zero;
+            textRect.anchorMax = Vector2.one;
             // The 18 left padding clears the 5-wide accent bar.
-            textGo.offsetMin = new Vector2(18f, 10f);
-            textGo.offsetMax = new Vector2(-14f, -10f);
-            p.Text = textGo.gameObject.AddComponent<TextMeshProUGUI>();
+            textRect.offsetMin = new Vector2(18f, 10f);
+            textRect.offsetMax = new Vector2(-14f, -10f);
+            p.Text = textRect.gameObject.AddComponent<TextMeshProUGUI>();
             if (font != null) p.Text.font = font;
             p.Text.fontSize = fontSize;
             p.Text.color = textColor;
@@ -113,18 +113,18 @@ namespace ValheimStreamHUD
             }
 
             // Risco fino inclinado que corta o alerta (só com withSlash).
-            var slashGo = NewChild("Slash", content);
-            slashGo.anchorMin = new Vector2(0, 0.5f);
-            slashGo.anchorMax = new Vector2(0, 0.5f);
-            slashGo.pivot = new Vector2(0, 0.5f);
-            slashGo.localRotation = Quaternion.Euler(0f, 0f, -6f);
-            slashGo.sizeDelta = new Vector2(0f, 4f);
-            p.Slash = slashGo.gameObject.AddComponent<Image>();
+            var slashRect = NewChild("Slash", content);
+            slashRect.anchorMin = new Vector2(0, 0.5f);
+            slashRect.anchorMax = new Vector2(0, 0.5f);
+            slashRect.pivot = new Vector2(0, 0.5f);
+            slashRect.localRotation = Quaternion.Euler(0f, 0f, -6f);
+            slashRect.sizeDelta = new Vector2(0f, 4f);
+            p.Slash = slashRect.gameObject.AddComponent<Image>();
             p.Slash.color = new Color(1f, 0.95f, 0.75f, 0f);
             p.Slash.raycastTarget = false;
             // Slash always exists, so callers never check for null; without withSlash it stays
             // inactive.
-            slashGo.gameObject.SetActive(withSlash);
+            slashRect.gameObject.SetActive(withSlash);
 
             // Screen mode uses layer 5, Unity's UI layer, instead of the configured one.
             SetLayerRecursive(p.Root, world ? layer : 5);
@@ -158,13 +158,13 @@ namespace ValheimStreamHUD
 
         static void AddLine(RectTransform content, bool top, Color accent, float widthFrac)
         {
-            var lineGo = NewChild(top ? "TopLine" : "BottomLine", content);
+            var lineRect = NewChild(top ? "TopLine" : "BottomLine", content);
             float edge = top ? 1f : 0f;
-            lineGo.anchorMin = new Vector2(0f, edge);
-            lineGo.anchorMax = new Vector2(widthFrac, edge);
-            lineGo.pivot = new Vector2(0f, edge);
-            lineGo.sizeDelta = new Vector2(0f, 2f);
-            var img = lineGo.gameObject.AddComponent<Image>();
+            lineRect.anchorMin = new Vector2(0f, edge);
+            lineRect.anchorMax = new Vector2(widthFrac, edge);
+            lineRect.pivot = new Vector2(0f, edge);
+            lineRect.sizeDelta = new Vector2(0f, 2f);
+            var img = lineRect.gameObject.AddComponent<Image>();
             // Edge lines use the accent color at 0.45 alpha.
             img.color = new Color(accent.r, accent.g, accent.b, 0.45f);
             img.raycastTarget = false;
